@@ -75,9 +75,13 @@ public sealed class VortexCannonMod : MelonMod
         {
             _local = charged with { Fired = true };
         }
+        else
+        {
+            return;
+        }
 
-        var encoded = _local?.Encode();
-        if (encoded != null && encoded != _published)
+        var encoded = _local.Value.Encode();
+        if (encoded != _published)
         {
             LocalPlayer.Metadata.TrySetMetadata(MetadataKey, encoded);
             _published = encoded;
